@@ -1025,13 +1025,14 @@ namespace CallCenter
 
             if (!string.IsNullOrWhiteSpace(_RepEtCell))
             {
-                if (!string.IsNullOrWhiteSpace(_Rnd))
+                if (string.IsNullOrWhiteSpace(_Rnd))
                     _Rnd = AppGlobal.ReportRnd();
 
                 cPrintEtFile = _RepEtCell + ".et";
-                // With RepEtCell "R1", Rnd empty, CommID 5 and UserCode "u", the name is
-                // "R1_5_u.xml". The module ID and user code keep names distinct between modules
-                // and users.
+                // With RepEtCell "R1", Rnd "7", CommID 5 and UserCode "u", the name is
+                // "R17_5_u.xml". An empty Rnd gets a random number, so repeated prints don't
+                // overwrite each other; the module ID and user code keep names distinct between
+                // modules and users.
                 cPrintXmlFile = _RepEtCell + _Rnd + "_" + CommID.ToString() + "_" + _UserCode + ".xml";//文件名称中追加模块ID---2013年1月5日 在生成XML/et到web静态目录时，文件名称不一致导致出现404错误
 
 
@@ -1101,7 +1102,7 @@ namespace CallCenter
 
             if (!string.IsNullOrWhiteSpace(_RepEtCell))
             {
-                if (!string.IsNullOrWhiteSpace(_Rnd)) _Rnd = AppGlobal.ReportRnd();
+                if (string.IsNullOrWhiteSpace(_Rnd)) _Rnd = AppGlobal.ReportRnd();
 
                 cPrintEtFile = _RepEtCell + ".et";
                 cPrintXmlFile = _RepEtCell + _Rnd + "_" + CommID.ToString() + "_" + _UserCode + ".xml";//文件名称中追加模块ID---2013年1月5日 在生成XML/et到web静态目录时，文件名称不一致导致出现404错误

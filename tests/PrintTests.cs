@@ -68,10 +68,15 @@ namespace CallCenter.Tests
             AppPrint print = new AppPrint();
             print.UserName = "张三";
             print.UserCode = "u01";
+            DataTable sameDt = dt.Copy();
 
             string url = print.Print(ref dt, 11, "List");
 
-            Assert.Equal("http://localhost/CallCenter/include/print.aspx?wj=R11_11_u01.xml&et=R11.et", url);
+            Assert.Matches(@"^http://localhost/CallCenter/include/print\.aspx\?wj=R11\d+_11_u01\.xml&et=R11\.et$", url);
+            AppPrint again = new AppPrint();
+            again.UserCode = "u01";
+            again.Print(ref sameDt, 11, "List");
+            Assert.NotEqual(print.PrintFileName, again.PrintFileName);
             XmlElement root = Load(print.PrintFileName);
             Assert.Equal("SetColWidth 1,300", root.SelectSingleNode("COMMANDS").InnerText);
             Assert.Equal("2", root.SelectSingleNode("CELLDATA/CELL[VALUE='操作员:张三']/COL").InnerText);
@@ -86,10 +91,13 @@ namespace CallCenter.Tests
             long id = AddUseRep(12, "Row", "Chosen", "'1|a|SetColWidth {0}|2', '', ''", "'', '', ''", 0);
             DataTable dt = RowTable();
 
-            string url = new AppPrint().PrintRow(ref dt, 12, "Row", id);
+            AppPrint print = new AppPrint();
+            print.Rnd = "7";
 
-            Assert.EndsWith("wj=Chosen_12_.xml&et=Chosen.et", url);
-            XmlElement root = Load("Chosen_12_.xml");
+            string url = print.PrintRow(ref dt, 12, "Row", id);
+
+            Assert.EndsWith("wj=Chosen7_12_.xml&et=Chosen.et", url);
+            XmlElement root = Load("Chosen7_12_.xml");
             Assert.Equal("SetColWidth 2", root.SelectSingleNode("COMMANDS").InnerText);
             Assert.Equal("B", root.SelectNodes("ROWDATA/ROW/Name")[1].InnerText);
             Assert.Equal("SetRowHeight 0,50", root.SelectNodes("COMMANDS")[2].InnerText);
@@ -103,7 +111,7 @@ namespace CallCenter.Tests
 
             string url = new AppPrint().PrintRow(ref dt, 13, "Pub", 0);
 
-            Assert.EndsWith("wj=Public_13_.xml&et=Public.et", url);
+            Assert.Matches(@"wj=Public\d+_13_\.xml&et=Public\.et$", url);
         }
 
         [Fact]
@@ -114,10 +122,12 @@ namespace CallCenter.Tests
             AddUseRep(14, "Row", "Later", "'', '', ''", "'', '', ''", 0);
             DataTable dt = RowTable();
 
-            string url = new AppPrint().PrintRow(ref dt, 14, "Row");
+            AppPrint print = new AppPrint();
 
-            Assert.EndsWith("wj=Live_14_.xml&et=Live.et", url);
-            Assert.Equal(2, Load("Live_14_.xml").SelectNodes("ROWDATA/ROW").Count);
+            string url = print.PrintRow(ref dt, 14, "Row");
+
+            Assert.Matches(@"wj=Live\d+_14_\.xml&et=Live\.et$", url);
+            Assert.Equal(2, Load(print.PrintFileName).SelectNodes("ROWDATA/ROW").Count);
         }
 
         [Fact]
