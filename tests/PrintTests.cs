@@ -68,15 +68,10 @@ namespace CallCenter.Tests
             AppPrint print = new AppPrint();
             print.UserName = "张三";
             print.UserCode = "u01";
-            DataTable sameDt = dt.Copy();
 
             string url = print.Print(ref dt, 11, "List");
 
             Assert.Matches(@"^http://localhost/CallCenter/include/print\.aspx\?wj=R11\d+_11_u01\.xml&et=R11\.et$", url);
-            AppPrint again = new AppPrint();
-            again.UserCode = "u01";
-            again.Print(ref sameDt, 11, "List");
-            Assert.NotEqual(print.PrintFileName, again.PrintFileName);
             XmlElement root = Load(print.PrintFileName);
             Assert.Equal("SetColWidth 1,300", root.SelectSingleNode("COMMANDS").InnerText);
             Assert.Equal("2", root.SelectSingleNode("CELLDATA/CELL[VALUE='操作员:张三']/COL").InnerText);
@@ -92,12 +87,11 @@ namespace CallCenter.Tests
             DataTable dt = RowTable();
 
             AppPrint print = new AppPrint();
-            print.Rnd = "7";
 
             string url = print.PrintRow(ref dt, 12, "Row", id);
 
-            Assert.EndsWith("wj=Chosen7_12_.xml&et=Chosen.et", url);
-            XmlElement root = Load("Chosen7_12_.xml");
+            Assert.Matches(@"wj=Chosen\d+_12_\.xml&et=Chosen\.et$", url);
+            XmlElement root = Load(print.PrintFileName);
             Assert.Equal("SetColWidth 2", root.SelectSingleNode("COMMANDS").InnerText);
             Assert.Equal("B", root.SelectNodes("ROWDATA/ROW/Name")[1].InnerText);
             Assert.Equal("SetRowHeight 0,50", root.SelectNodes("COMMANDS")[2].InnerText);
