@@ -381,11 +381,9 @@ namespace CallCenter
             xmlDocument.AppendChild(xmlDocument_Declaration);
             XmlElement xmlEtCell = xmlDocument.CreateElement("EtCell");
             xmlDocument.AppendChild(xmlEtCell);
-            XmlNode xmlN_EtCell = xmlDocument.SelectSingleNode("EtCell");
-            XmlElement xmlE_EtCell = (XmlElement)xmlN_EtCell;
 
-            this.SetXmlElement(ref xmlDocument, ref xmlE_EtCell, "ID", "ets.et");
-            this.SetXmlElement(ref xmlDocument, ref xmlE_EtCell, "version", "2.5");
+            this.SetXmlElement(ref xmlDocument, ref xmlEtCell, "ID", "ets.et");
+            this.SetXmlElement(ref xmlDocument, ref xmlEtCell, "version", "2.5");
 
 
             XmlElement xmlEHead_Commands = xmlDocument.CreateElement("COMMANDS");
@@ -397,7 +395,7 @@ namespace CallCenter
                 if (obj.IsFoot == false)
                     this.SetXmlElement(ref xmlDocument, ref xmlEHead_Commands, "COMMAND", obj.val.ToString());
             }
-            xmlN_EtCell.AppendChild(xmlEHead_Commands);
+            xmlEtCell.AppendChild(xmlEHead_Commands);
 
             XmlDocument xmlDocument_row = new XmlDocument();
             xmlDocument_row.Load(destFileName);
@@ -414,7 +412,7 @@ namespace CallCenter
                     xmlBodyRow.AppendChild(xmlERow);
                 }
             }
-            xmlN_EtCell.AppendChild(xmlBodyRow);
+            xmlEtCell.AppendChild(xmlBodyRow);
 
             XmlElement xmlECellData_Commands = xmlDocument.CreateElement("CELLDATA");
             foreach (stCell obj in this._cell)
@@ -446,7 +444,7 @@ namespace CallCenter
 
                 xmlECellData_Commands.AppendChild(xmlEItem);
             }
-            xmlN_EtCell.AppendChild(xmlECellData_Commands);
+            xmlEtCell.AppendChild(xmlECellData_Commands);
 
             XmlElement xmlEFoot_Commands = xmlDocument.CreateElement("COMMANDS");
             foreach (stCommand obj in this._Command)
@@ -454,7 +452,7 @@ namespace CallCenter
                 if (obj.IsFoot == true)
                     this.SetXmlElement(ref xmlDocument, ref xmlEFoot_Commands, "COMMAND", obj.val.ToString());
             }
-            xmlN_EtCell.AppendChild(xmlEFoot_Commands);
+            xmlEtCell.AppendChild(xmlEFoot_Commands);
 
             xmlDocument.Save(destFileName);
 
@@ -485,11 +483,9 @@ namespace CallCenter
             xmlDocument.AppendChild(xmlDocument_Declaration);
             XmlElement xmlEtCell = xmlDocument.CreateElement("EtCell");
             xmlDocument.AppendChild(xmlEtCell);
-            XmlNode xmlN_EtCell = xmlDocument.SelectSingleNode("EtCell");
-            XmlElement xmlE_EtCell = (XmlElement)xmlN_EtCell;
 
-            this.SetXmlElement(ref xmlDocument, ref xmlE_EtCell, "ID", "ets.et");
-            this.SetXmlElement(ref xmlDocument, ref xmlE_EtCell, "version", "2.5");
+            this.SetXmlElement(ref xmlDocument, ref xmlEtCell, "ID", "ets.et");
+            this.SetXmlElement(ref xmlDocument, ref xmlEtCell, "version", "2.5");
 
 
             XmlElement xmlEHead_Commands = xmlDocument.CreateElement("COMMANDS");
@@ -499,7 +495,7 @@ namespace CallCenter
                 if (obj.IsFoot == false)
                     this.SetXmlElement(ref xmlDocument, ref xmlEHead_Commands, "COMMAND", obj.val.ToString());
             }
-            xmlN_EtCell.AppendChild(xmlEHead_Commands);
+            xmlEtCell.AppendChild(xmlEHead_Commands);
 
 
 
@@ -539,7 +535,7 @@ namespace CallCenter
                     xmlBodyRow.AppendChild(xmlERow);
                 }
             }
-            xmlN_EtCell.AppendChild(xmlBodyRow);
+            xmlEtCell.AppendChild(xmlBodyRow);
 
             #endregion
 
@@ -572,7 +568,7 @@ namespace CallCenter
 
                 xmlECellData_Commands.AppendChild(xmlEItem);
             }
-            xmlN_EtCell.AppendChild(xmlECellData_Commands);
+            xmlEtCell.AppendChild(xmlECellData_Commands);
 
             XmlElement xmlEFoot_Commands = xmlDocument.CreateElement("COMMANDS");
             foreach (stCommand obj in this._Command)
@@ -580,7 +576,7 @@ namespace CallCenter
                 if (obj.IsFoot == true)
                     this.SetXmlElement(ref xmlDocument, ref xmlEFoot_Commands, "COMMAND", obj.val.ToString());
             }
-            xmlN_EtCell.AppendChild(xmlEFoot_Commands);
+            xmlEtCell.AppendChild(xmlEFoot_Commands);
 
 
 
@@ -616,7 +612,7 @@ namespace CallCenter
             xmlDocument_QDrow.XmlResolver = null;
             xmlDocument_QDrow.LoadXml(strQDRows.ToString());
             XmlNode xmlQDRow = xmlDocument.ImportNode(xmlDocument_QDrow.SelectSingleNode(DTArrayData), true);
-            xmlN_EtCell.AppendChild(xmlQDRow);
+            xmlEtCell.AppendChild(xmlQDRow);
 
 
             #endregion
