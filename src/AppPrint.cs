@@ -437,9 +437,7 @@ namespace CallCenter
                 XmlElement xmlEItem = xmlDocument.CreateElement("CELL");
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "ROW", crow.ToString());
 
-                string strCol = "COL";
-                int icol = obj.col;
-                this.SetXmlElement(ref xmlDocument, ref xmlEItem, strCol, icol.ToString());
+                this.SetXmlElement(ref xmlDocument, ref xmlEItem, "COL", obj.col.ToString());
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "VALUE", obj.val.ToString());
 
                 xmlECellData_Commands.AppendChild(xmlEItem);
@@ -561,9 +559,7 @@ namespace CallCenter
                 XmlElement xmlEItem = xmlDocument.CreateElement("CELL");
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "ROW", crow.ToString());
 
-                string strCol = "COL";
-                int icol = obj.col;
-                this.SetXmlElement(ref xmlDocument, ref xmlEItem, strCol, icol.ToString());
+                this.SetXmlElement(ref xmlDocument, ref xmlEItem, "COL", obj.col.ToString());
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "VALUE", obj.val.ToString());
 
                 xmlECellData_Commands.AppendChild(xmlEItem);
