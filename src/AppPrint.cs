@@ -414,7 +414,7 @@ namespace CallCenter
             }
             xmlEtCell.AppendChild(xmlBodyRow);
 
-            XmlElement xmlECellData_Commands = xmlDocument.CreateElement("CELLDATA");
+            XmlElement xmlECellData = xmlDocument.CreateElement("CELLDATA");
             foreach (stCell obj in this._cell)
             {
                 int crow = obj.row;
@@ -440,9 +440,9 @@ namespace CallCenter
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "COL", obj.col.ToString());
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "VALUE", obj.val.ToString());
 
-                xmlECellData_Commands.AppendChild(xmlEItem);
+                xmlECellData.AppendChild(xmlEItem);
             }
-            xmlEtCell.AppendChild(xmlECellData_Commands);
+            xmlEtCell.AppendChild(xmlECellData);
 
             XmlElement xmlEFoot_Commands = xmlDocument.CreateElement("COMMANDS");
             foreach (stCommand obj in this._Command)
@@ -540,7 +540,7 @@ namespace CallCenter
 
 
 
-            XmlElement xmlECellData_Commands = xmlDocument.CreateElement("CELLDATA");
+            XmlElement xmlECellData = xmlDocument.CreateElement("CELLDATA");
             foreach (stCell obj in this._cell)
             {
                 int crow = obj.row;
@@ -562,9 +562,9 @@ namespace CallCenter
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "COL", obj.col.ToString());
                 this.SetXmlElement(ref xmlDocument, ref xmlEItem, "VALUE", obj.val.ToString());
 
-                xmlECellData_Commands.AppendChild(xmlEItem);
+                xmlECellData.AppendChild(xmlEItem);
             }
-            xmlEtCell.AppendChild(xmlECellData_Commands);
+            xmlEtCell.AppendChild(xmlECellData);
 
             XmlElement xmlEFoot_Commands = xmlDocument.CreateElement("COMMANDS");
             foreach (stCommand obj in this._Command)
