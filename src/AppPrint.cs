@@ -884,8 +884,7 @@ namespace CallCenter
             // Counts non-overlapping occurrences from how much the text shrinks when they are
             // removed. Removing three "<ROW>" (5 chars) shortens it by 15, so 15 / 5 = 3. SubStr
             // must not be empty, since string.Replace throws on an empty old value.
-            string str = SouceStr.ToString();
-            str = str.Replace(SubStr.ToString(), "");
+            string str = SouceStr.Replace(SubStr, "");
             int len = SouceStr.Length - str.Length;
 
             int result = 0;
