@@ -986,7 +986,7 @@ namespace CallCenter
         public void SetRowHeight(int nRow, int nNewHeight)
         {
             // Row heights are emitted with the foot commands.
-            SetCommand("SetRowHeight " + nRow + "," + nNewHeight ?? "", true);//命令的Body
+            SetCommand("SetRowHeight " + nRow + "," + nNewHeight, true);//命令的Body
 
         }
 
